@@ -17,7 +17,7 @@ struct lookup
 /* Copies value into buffer, cut to size-1 characters; returns the characters copied. */
 static unsigned int copy_value(char *buffer, unsigned int size, const char *value)
 {
-    size_t length = value == NULL ? 0 : strlen(value);
+    size_t length = strlen(value);
     if (size == 0)
         return 0;
     if (length > size - 1)
