@@ -39,9 +39,18 @@ namespace Sage.Zenvato.UpdateSetup
                 Process[] processes = System.Diagnostics.Process.GetProcessesByName(m_processName);
                 if (processes.Length != 0)
                 {
-                    // Only the first matching process is used; reading MainModule can throw
-                    // Win32Exception, which is caught below.
-                    m_fileNameToPutIntoRunOnce = processes[0].MainModule.FileName;
+                    // Only the first matching process is used; when its main module can't be read
+                    // (access denied, other bitness, or it has exited), no EXEPATH is passed.
+                    try
+                    {
+                        m_fileNameToPutIntoRunOnce = processes[0].MainModule.FileName;
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                 }
                 // The running copy's path is handed to the installer as EXEPATH="..." so it knows
                 // which executable to deal with; when no copy runs, no EXEPATH is added.
