@@ -54,12 +54,12 @@ namespace Sage.Zenvato.UpdateSetup
                 }
                 // The running copy's path is handed to the installer as EXEPATH="..." so it knows
                 // which executable to deal with; when no copy runs, no EXEPATH is added.
-                string param1 = string.IsNullOrWhiteSpace(m_fileNameToPutIntoRunOnce) ? string.Empty : "EXEPATH=\"" + m_fileNameToPutIntoRunOnce + "\"";
+                string exePathParam = string.IsNullOrWhiteSpace(m_fileNameToPutIntoRunOnce) ? string.Empty : "EXEPATH=\"" + m_fileNameToPutIntoRunOnce + "\"";
                 // Joins the EXEPATH pair and the caller's parameters with one space, leaving out
                 // whichever is blank so no stray space is passed.
                 string param = 
-                    string.IsNullOrWhiteSpace(parameters) ? param1 : 
-                    (string.IsNullOrWhiteSpace(param1) ? parameters : param1 + " " + parameters);
+                    string.IsNullOrWhiteSpace(parameters) ? exePathParam : 
+                    (string.IsNullOrWhiteSpace(exePathParam) ? parameters : exePathParam + " " + parameters);
                 Process p = System.Diagnostics.Process.Start(m_appName, param);
                 // Blocks until the installer exits, checking every two seconds; there is no
                 // timeout, so a hung installer keeps this helper waiting.
