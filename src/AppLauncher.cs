@@ -19,7 +19,7 @@ namespace Sage.Zenvato.UpdateSetup
         {
             // The ini path is formed by joining the application base and the file name as strings,
             // so the base is expected to end with a separator.
-            m_iniFileName = System.IO.Path.Combine((AppDomain.CurrentDomain.SetupInformation.ApplicationBase + iniFileName));
+            m_iniFileName = System.IO.Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + iniFileName);
         }
         public bool LaunchApp(string parameters)
         {

@@ -18,7 +18,7 @@ namespace Sage.Zenvato.UpdateSetup
         public bool Execute()
         {
             Process[] processes = System.Diagnostics.Process.GetProcessesByName(appToKill);
-            if (processes != null && processes.GetLength(0) > 0)
+            if (processes != null && processes.Length > 0)
             {
                 // Only the first process with the name is killed; any other copies keep running.
                 processes[0].Kill();
